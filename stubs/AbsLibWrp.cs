@@ -1,0 +1,10 @@
+// Stand-in for a library of the larger program, which can't be had here: only what src/DfpM.cs uses.
+namespace Microsoft.UltraCam.DragonFly.Managed.AbsLibWrp
+{
+    public enum InfoImageType
+    {
+        Undefined,
+        Panchromatic,
+        Color
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for a library of the larger program, which can't be had here: only what src/DfpM.cs uses.
+namespace Microsoft.UltraCam.Aerial.Managed
+{
+    public enum CameraType
+    {
+        Unknown
+    }
+}
