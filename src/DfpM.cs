@@ -250,11 +250,10 @@ namespace Microsoft.UltraCam.Dfp.Managed
                     uint start_key = uint.Parse(range_elements.First());
                     uint end_key = uint.Parse(range_elements.Last());
 
-                    // A reversed range such as "9-7" adds nothing. An end of uint.MaxValue never
-                    // ends the loop, because i wraps to zero after the last value.
-                    for (uint i = start_key; i <= end_key; i++)
+                    // A reversed range such as "9-7" adds nothing.
+                    for (ulong i = start_key; i <= end_key; i++)
                     {
-                        usedImgNumbers.Add(i);
+                        usedImgNumbers.Add((uint)i);
                     }
                 }
                 else

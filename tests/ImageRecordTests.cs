@@ -77,6 +77,8 @@ public class ImageRecordTests
     public void ExtractRangeParsesEntriesAndRanges()
     {
         Assert.Equal(new HashSet<uint> { 3, 7, 8, 9, 12 }, ImageRecordHelper.ExtractRange("3, 7-9; 12"));
+        Assert.Equal(new HashSet<uint> { 4294967294, 4294967295 },
+            ImageRecordHelper.ExtractRange("4294967294-4294967295"));
     }
 
     [Fact]
