@@ -36,10 +36,8 @@ namespace Microsoft.UltraCam.Dfp.Managed
                 return false;
             }
 
-            // Throws if this file's serial id or paths are null; nulls on the other file only give
-            // false.
             if (!this.CameraType.Equals(file.CameraType)) return false;
-            if (!this.CameraSerialId.Equals(file.CameraSerialId)) return false;
+            if (!string.Equals(this.CameraSerialId, file.CameraSerialId)) return false;
             if (!this.PrincipalDistanceMm.Equals(file.PrincipalDistanceMm)) return false;
             if (!this.PrincipalPointXmm.Equals(file.PrincipalPointXmm)) return false;
             if (!this.PrincipalPointYmm.Equals(file.PrincipalPointYmm)) return false;
@@ -47,8 +45,8 @@ namespace Microsoft.UltraCam.Dfp.Managed
             if (!this.BitDepth.Equals(file.BitDepth)) return false;
             if (!this.ImageWidthPixels.Equals(file.ImageWidthPixels)) return false;
             if (!this.ImageHeightPixels.Equals(file.ImageHeightPixels)) return false;
-            if (!this.DfiUnc.Equals(file.DfiUnc)) return false;
-            if (!this.DfcUnc.Equals(file.DfcUnc)) return false;
+            if (!string.Equals(this.DfiUnc, file.DfiUnc)) return false;
+            if (!string.Equals(this.DfcUnc, file.DfcUnc)) return false;
             if (!this.Type.Equals(file.Type)) return false;
             // Throws if either file has no Eccentricity, position or orientation. The constructor
             // always sets Eccentricity.
@@ -101,9 +99,7 @@ namespace Microsoft.UltraCam.Dfp.Managed
             if (!FrameNumber.Equals(rec.FrameNumber)) return false;
             if (!Guid.Equals(rec.Guid)) return false;
             if (!RecordGuid.Equals(rec.RecordGuid)) return false;
-            // Throws if this record's key, Project or Line is null; a null on the other record
-            // only gives false.
-            if (!EpsgProjectedCoordSystemKey.Equals(rec.EpsgProjectedCoordSystemKey)) return false;
+            if (!string.Equals(EpsgProjectedCoordSystemKey, rec.EpsgProjectedCoordSystemKey)) return false;
             if (!Pose.Position.Coordinates.Equals(rec.Pose.Position.Coordinates)) return false;
             if (!Pose.Orientation.Angles.Equals(rec.Pose.Orientation.Angles)) return false;
             if (!TrackOverGround.Equals(rec.TrackOverGround)) return false;
@@ -114,9 +110,10 @@ namespace Microsoft.UltraCam.Dfp.Managed
             if (this.TimeOfGpsEvent.Hour != rec.TimeOfGpsEvent.Hour) return false;
             if (this.TimeOfGpsEvent.Minute != rec.TimeOfGpsEvent.Minute) return false;
             if (this.TimeOfGpsEvent.Second != rec.TimeOfGpsEvent.Second) return false;
-            if (!Project.Equals(rec.Project)) return false;
-            if (!Line.Equals(rec.Line)) return false;
-            // Throws if either ImageFiles is null; the constructor leaves it unset.
+            if (!string.Equals(Project, rec.Project)) return false;
+            if (!string.Equals(Line, rec.Line)) return false;
+            // The constructor leaves ImageFiles unset; an unset list equals only another unset one.
+            if (ImageFiles == null || rec.ImageFiles == null) return ImageFiles == rec.ImageFiles;
             if (ImageFiles.Count != rec.ImageFiles.Count) return false;
             for (int i = 0; i < ImageFiles.Count; i++)
             {
