@@ -75,7 +75,7 @@ namespace Example
 
         private static ImageFile MakeFile(string path, InfoImageType type)
         {
-            return new ImageFile { CameraSerialId = "cam-1", DfiUnc = path, DfcUnc = "", Type = type };
+            return new ImageFile { CameraSerialId = "cam-1", DfiUnc = path, Type = type };
         }
     }
 }
