@@ -229,10 +229,10 @@ namespace Microsoft.UltraCam.Dfp.Managed
         public static HashSet<uint> ExtractRange(string rangeString)
         {
             var usedImgNumbers = new HashSet<uint>();
-            char[] comma = { ',', ';' };
-            char[] hypen = { '-' };
+            char[] separators = { ',', ';' };
+            char[] hyphen = { '-' };
 
-            string[] ranges = rangeString.Split(comma, StringSplitOptions.RemoveEmptyEntries);
+            string[] ranges = rangeString.Split(separators, StringSplitOptions.RemoveEmptyEntries);
             foreach (string rng in ranges)
             {
                 string range = rng.Trim();
@@ -240,7 +240,7 @@ namespace Microsoft.UltraCam.Dfp.Managed
                 {
                     // Empty pieces are removed, so "-5" or "5-" yield one element and throw below,
                     // and "5--9" yields two and is read as 5 to 9.
-                    string[] range_elements = range.Split(hypen, StringSplitOptions.RemoveEmptyEntries);
+                    string[] range_elements = range.Split(hyphen, StringSplitOptions.RemoveEmptyEntries);
                     if (range_elements.Count() != 2)
                         throw new InvalidOperationException("Invalid rangeString <" + rangeString + "> received!");
                     // Non-numeric, negative or over-large values make uint.Parse throw.
