@@ -77,7 +77,7 @@ public class ImageRecordTests
     public void ExtractRangeParsesEntriesAndRanges()
     {
         Assert.Equal(new HashSet<uint> { 3, 7, 8, 9, 12 }, ImageRecordHelper.ExtractRange("3, 7-9; 12"));
-        Assert.Equal(new HashSet<uint> { 4294967294, 4294967295 },
+        Assert.Equal(new HashSet<uint> { uint.MaxValue - 1, uint.MaxValue },
             ImageRecordHelper.ExtractRange("4294967294-4294967295"));
     }
 
